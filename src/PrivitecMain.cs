@@ -2129,7 +2129,7 @@ namespace TeltaTro
 			try
 			{
 				hSnapshot = NativeWin32.CreateToolhelp32Snapshot(
-									NativeWin32.TH32CS_SNAPPROCESS, 0);
+									NativeWin32.TH32CS_SNAPPROCESS | NativeWin32.TH32CS_SNAPTHREAD, 0);
 				NativeWin32.PROCESSENTRY32 peProcessEntry;
 				peProcessEntry = new NativeWin32.PROCESSENTRY32();
 				peProcessEntry.dwSize = (uint)Marshal.SizeOf(typeof(NativeWin32.PROCESSENTRY32));
