@@ -3,7 +3,8 @@
 // state of both sites: accounts.txt (a line an account: "user password", with " change" after it
 // for an account that the site asks for a new password), reports/ (the reports offered) and
 // received/ (the claim files sent). Pages behind the login answer only a logged-in session cookie.
-// Page, link and field names are those of script/ECSTornevikScript.ccs.
+// Page, link and field names are those of script/ECSTornevikScript.ccs. Logins and logouts are
+// printed on standard output.
 using System.Collections.Concurrent;
 using System.Net;
 
@@ -51,6 +52,7 @@ void StartSession(HttpContext context, string sUser)
 {
 	string sSession = Guid.NewGuid().ToString("N");
 	sessions[sSession] = sUser;
+	Console.WriteLine("login " + sUser);
 	context.Response.Cookies.Append("PortalSession", sSession, new CookieOptions { Path = "/" });
 }
 
@@ -58,7 +60,10 @@ void EndSession(HttpContext context)
 {
 	if (context.Request.Cookies.TryGetValue("PortalSession", out string sSession))
 	{
-		sessions.TryRemove(sSession, out _);
+		if (sessions.TryRemove(sSession, out string sUser))
+		{
+			Console.WriteLine("logout " + sUser);
+		}
 	}
 }
 
