@@ -74,12 +74,9 @@ namespace TeltaTro
 
 		private string GetPageText()
 		{
-			IHTMLDocument2 htmlDocument = (IHTMLDocument2)ieBrowser.Document;
-			if (htmlDocument == null || htmlDocument.body == null || htmlDocument.body.innerText == null)
-			{
-				return "";
-			}
-			return htmlDocument.body.innerText;
+			// IE gives no text for an empty body
+			string sText = ((IHTMLDocument2)ieBrowser.Document).body.innerText;
+			return sText == null ? "" : sText;
 		}
 
 		public bool CheckPageForError(string sError)

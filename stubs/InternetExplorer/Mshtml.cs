@@ -17,7 +17,6 @@ namespace mshtml
 {
 	public interface IHTMLElementCollection : IEnumerable
 	{
-		int length { get; }
 	}
 
 	public interface IHTMLDocument2
@@ -67,7 +66,6 @@ namespace mshtml
 			elements = source.Select(e => (IHTMLElement)new HTMLElementClass(document, e)).ToList();
 		}
 
-		public int length { get { return elements.Count; } }
 		public IEnumerator GetEnumerator() { return elements.GetEnumerator(); }
 	}
 
