@@ -30,10 +30,17 @@ namespace TeltaTro
 			XmlCaptureWriter = xmlCaptureWriter;
 		}
 
+		// Shares the agent's lock on the writer with its pop-up timer
 		private void WriteCaptureFile(string sLogMessage)
 		{
-			XmlCaptureWriter.WriteElementString(ECS_LOG_MESSAGE, "[" + DateTime.Now.ToLongTimeString() + "] " + sLogMessage);
-			XmlCaptureWriter.Flush();
+			lock (XmlCaptureWriter)
+			{
+				if (XmlCaptureWriter.WriteState != WriteState.Closed)
+				{
+					XmlCaptureWriter.WriteElementString(ECS_LOG_MESSAGE, "[" + DateTime.Now.ToLongTimeString() + "] " + sLogMessage);
+					XmlCaptureWriter.Flush();
+				}
+			}
 		}
 
 		public void MakeVisible(bool bVisible)

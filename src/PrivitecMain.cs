@@ -300,60 +300,69 @@ namespace TeltaTro
 		//—————————————————————————————————————Debugging Capture File———————————————————————————————————————
 		public void WriteCaptureFile(string sLogMessage, int iMode)
 		{
-			switch(iMode)
+			// The constructor and the pop-up timer both write here, so one thread at a time uses
+			// the writer, and nothing is written once it is closed.
+			lock (XmlCaptureWriter)
 			{
-				case 1 :		// Begin mode
-					XmlCaptureWriter.Formatting = Formatting.Indented;
-
-					// Write root element, skip root element if in The TheDll interface mode
-					// since TheDll bombs when reading root element and 
-					// gives incorrect capture log for TheEcs viewer
-					if (sInterfaceMode.Equals("0"))
-					{
-						XmlCaptureWriter.WriteStartElement(ECS_CAPTURE_TAG);
-					}
-					break;
-				default :
-					break;
-			}
-
-			// Write capture entry
-			if (iMode == 3)
-			{
-				// Special case for old log version
-				XmlCaptureWriter.WriteElementString(ECS_LOG_MESSAGE, sLogMessage);
-			}
-			else
-			{
-				// The timestamp is left out of the duplicate check. A message repeated on
-				// consecutive calls is written once, whatever the time between them.
-				string sTimeStamp = "[" + DateTime.Now.ToLongTimeString() + "] ";
-				if (!sLogMessage.Equals(sLastCaptureMessage))
+				if (XmlCaptureWriter.WriteState == WriteState.Closed)
 				{
-					// Do not write duplicate messages
-					XmlCaptureWriter.WriteElementString(ECS_LOG_MESSAGE, sTimeStamp + sLogMessage);
+					return;
 				}
-			}
+				switch(iMode)
+				{
+					case 1 :		// Begin mode
+						XmlCaptureWriter.Formatting = Formatting.Indented;
 
-			switch (iMode)
-			{
-				case 2 :		// End mode
-					// End element, skip end element in TheDll interface mode (see comments above)
-					if (sInterfaceMode.Equals("0"))
+						// Write root element, skip root element if in The TheDll interface mode
+						// since TheDll bombs when reading root element and 
+						// gives incorrect capture log for TheEcs viewer
+						if (sInterfaceMode.Equals("0"))
+						{
+							XmlCaptureWriter.WriteStartElement(ECS_CAPTURE_TAG);
+						}
+						break;
+					default :
+						break;
+				}
+
+				// Write capture entry
+				if (iMode == 3)
+				{
+					// Special case for old log version
+					XmlCaptureWriter.WriteElementString(ECS_LOG_MESSAGE, sLogMessage);
+				}
+				else
+				{
+					// The timestamp is left out of the duplicate check. A message repeated on
+					// consecutive calls is written once, whatever the time between them.
+					string sTimeStamp = "[" + DateTime.Now.ToLongTimeString() + "] ";
+					if (!sLogMessage.Equals(sLastCaptureMessage))
 					{
-						XmlCaptureWriter.WriteEndElement();
+						// Do not write duplicate messages
+						XmlCaptureWriter.WriteElementString(ECS_LOG_MESSAGE, sTimeStamp + sLogMessage);
 					}
-					// After mode 2 the writer is closed, and any later capture write throws. Mode
-					// 2 is used only when the agent ends, either by quitting or by abort.
-					XmlCaptureWriter.Close();
-					break;
-				default :
-					XmlCaptureWriter.Flush();
-					break;
+				}
+
+				switch (iMode)
+				{
+					case 2 :		// End mode
+						// End element, skip end element in TheDll interface mode (see comments above)
+						if (sInterfaceMode.Equals("0"))
+						{
+							XmlCaptureWriter.WriteEndElement();
+						}
+						// After mode 2 the writer is closed, and later capture writes are dropped.
+						// Mode 2 is used only when the agent ends, either by quitting or by abort.
+						XmlCaptureWriter.Close();
+						break;
+					default :
+						XmlCaptureWriter.Flush();
+						break;
+				}
+				// The last message is stored even when it was not written, so a run of equal messages
+				// collapses to one entry.
+				sLastCaptureMessage = sLogMessage;
 			}
-			// The last message is stored even when it was not written, so a run of equal messages
-			// collapses to one entry.
-			sLastCaptureMessage = sLogMessage;
 		}
 
 		// Capture exceptions and stack traces for debugging information
@@ -545,6 +554,7 @@ namespace TeltaTro
 					ProcessXmlElement(xtrReader);
 				}
 			}
+			xtrReader.Close();
 		}
 
 
@@ -880,7 +890,7 @@ namespace TeltaTro
 				// existing key is left unchanged, even if its values differ.
 				if (rk == null)
 				{
-					rk = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claims-portal.example");
+					Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claims-portal.example").Close();
 					rk = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claims-portal.example\\www");
 					rk.SetValue("https", 2);
 					rk.Close();
@@ -891,7 +901,7 @@ namespace TeltaTro
 
 				if (rk2 == null)
 				{
-					rk2 = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\payer-home.example");
+					Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\payer-home.example").Close();
 					rk2 = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\payer-home.example\\www");
 					rk2.SetValue("https", 2);
 					rk2.Close();
@@ -1305,13 +1315,16 @@ namespace TeltaTro
 					Thread.Sleep(1000);
 					WriteCaptureFile("Clicking upload button '" + webScript.UploadButtonName + "' to submit file '" + sCurrentUploadFile + "'", 0);
 					ieDriver.ClickButton(webScript.UploadButtonName, true);
-					// The count and the delete follow the button click without any check of the
-					// page. A file is removed locally even if the site rejected it.
-					iFilesUploaded ++;
-					WriteCaptureFile("" + iFilesUploaded + " Files have now been uploaded", 0) ;
-					WriteActivityFile("Claims file " + sCurrentUploadFile + " uploaded");
-					WriteCaptureFile("Deleting " + sCurrentUploadFile + "from Norrimex upload folder", 0);
-					fData.Delete();
+					// As on the testing site, only a file confirmed by the success message is
+					// deleted. A file the site rejected stays for the next run.
+					if (ieDriver.CheckPageForMessage(webScript.TestUploadSuccessMessage))
+					{
+						iFilesUploaded ++;
+						WriteCaptureFile("" + iFilesUploaded + " Files have now been uploaded", 0) ;
+						WriteActivityFile("Claims file " + sCurrentUploadFile + " uploaded");
+						WriteCaptureFile("Deleting " + sCurrentUploadFile + "from Norrimex upload folder", 0);
+						fData.Delete();
+					}
 				}
 				Thread.Sleep(1000);
 				WriteActivityFile("Claim(s) file uploaded process complete");

@@ -117,7 +117,7 @@ namespace TeltaTro.Tests
 		}
 
 		// Writes the script, the login file (Login clinic and the elements given) and the claim
-		// files, and starts TeltaTro.exe under Wine
+		// files (empty where the name starts with "empty"), and starts TeltaTro.exe under Wine
 		public Process StartAgent(string sEcsInfo, params string[] sClaims)
 		{
 			if (Directory.Exists(sEcs)) Directory.Delete(sEcs, true);
@@ -126,7 +126,7 @@ namespace TeltaTro.Tests
 			File.WriteAllText(Path.Combine(sEcs, "EcsInfo.ccs"), "<?xml version=\"1.0\"?>\n<WebEcsInfo>\n<Login>clinic</Login>\n" + sEcsInfo + "\n</WebEcsInfo>\n");
 			foreach (string sClaim in sClaims)
 			{
-				File.WriteAllText(Path.Combine(sEcs, "Tornevik", "upload", sClaim), "claim " + sClaim);
+				File.WriteAllText(Path.Combine(sEcs, "Tornevik", "upload", sClaim), sClaim.StartsWith("empty") ? "" : "claim " + sClaim);
 			}
 			Process agent = Start("wine", Path.Combine(sRoot, "out", "agent", "TeltaTro.exe"));
 			agent.BeginOutputReadLine();

@@ -33,11 +33,12 @@ namespace TeltaTro.Tests
 		public void ProductionRunUploadsClaimsDownloadsReportsAndDeletesThem()
 		{
 			SetSite("clinic secret");
-			host.RunAgent(Info("secret", "Y", "0", "0", "1"), "claim1.837", "claim2.837");
+			host.RunAgent(Info("secret", "Y", "0", "0", "1"), "claim1.837", "claim2.837", "empty3.837");
 
 			Assert.Equal(new[] { "claim1.837", "claim2.837" }, host.SiteFiles("received"));
 			Assert.Equal("claim claim2.837", File.ReadAllText(Path.Combine(host.sSite, "received", "claim2.837")));
-			Assert.Empty(host.AgentFiles("upload"));
+			// The site refuses the empty file, so it stays for the next run
+			Assert.Equal(new[] { "empty3.837" }, host.AgentFiles("upload"));
 			Assert.Equal(new[] { "R1.997", "R2.835RSP", "R3.U277" }, host.AgentFiles("download"));
 			Assert.Equal("report R3.U277", File.ReadAllText(Path.Combine(host.sEcs, "Tornevik", "download", "R3.U277")));
 			Assert.Equal(new[] { "R4.XYZ", "R5.997.TXT.ERR" }, host.SiteFiles("reports"));

@@ -67,12 +67,12 @@ void EndSession(HttpContext context)
 	}
 }
 
-// Stores the files of a multipart form; returns their names
+// Stores the files of a multipart form; returns their names. An empty file is refused.
 async Task<string> Receive(HttpContext context)
 {
 	IFormCollection form = await context.Request.ReadFormAsync();
 	List<string> sNames = new List<string>();
-	foreach (IFormFile file in form.Files.Where(f => f.Length > 0 || f.FileName.Length > 0))
+	foreach (IFormFile file in form.Files.Where(f => f.Length > 0))
 	{
 		string sName = Path.GetFileName(file.FileName.Replace('\\', '/'));
 		using (FileStream stream = File.Create(Path.Combine(sReceived, sName)))
@@ -126,7 +126,7 @@ app.MapPost("/prod/upload", async (HttpContext context) =>
 		return Results.Redirect("/prod/login");
 	}
 	string sNames = await Receive(context);
-	return Page("<p>The file " + Html(sNames) + " was received.</p>Click <a href=\"/prod/transfer\">here</a> to return to the upload/download page."
+	return Page((sNames.Length > 0 ? "<p>The file " + Html(sNames) + " was received.</p>" : "<p>No file was sent.</p>") + "Click <a href=\"/prod/transfer\">here</a> to return to the upload/download page."
 		+ PROD_UPLOAD_FORM);
 });
 app.MapGet("/prod/report/{sName}", (HttpContext context, string sName) => Report(context, sName, true));
