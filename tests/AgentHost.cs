@@ -16,6 +16,7 @@ namespace TeltaTro.Tests
 		public readonly string sEcs;
 		public readonly string sSite;
 		private readonly string sPrefix;
+		private readonly string sScript;
 		private readonly Process portal;
 		private readonly StringBuilder portalOutput = new StringBuilder();
 
@@ -53,8 +54,6 @@ namespace TeltaTro.Tests
 				Thread.Sleep(200);
 			}
 		}
-
-		private readonly string sScript;
 
 		public string PortalOutput { get { lock (portalOutput) return portalOutput.ToString(); } }
 
