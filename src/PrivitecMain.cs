@@ -369,7 +369,7 @@ namespace TeltaTro
 		public void WriteExceptionError(string sLogMessage, Exception exception)
 		{
 			WriteCaptureFile("Exception Error: " + sLogMessage + "! " + exception.Message, 3);
-			WriteErrorFile("Exception Error: " + sLogMessage + "! " + exception.Message, 9);
+			WriteErrorFile("Exception Error: " + sLogMessage + "! " + exception.Message, EXCEPTION_ERROR);
 		}
 
 		public void WriteErrorFile(string sMessage, int iType)
