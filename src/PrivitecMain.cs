@@ -63,7 +63,7 @@ namespace TeltaTro
 		private const string PRIVITEC_TEST_NEW_PASSWORD_EDITBOX_XML = "TestNewPasswordEditbox";
 		private const string PRIVITEC_TEST_CONFIRM_PASSWORD_EDITBOX_XML = "TestConfirmPasswordEditbox";
 		private const string PRIVITEC_TEST_SUBMIT_BUTTON_NAME_XML = "TestSubmitButtonName";
-		private const string PRIVITEC_TEST_SUBMIT_OK_BUTTON_VALE_XML = "TestSubmitOkButtonValue";
+		private const string PRIVITEC_TEST_SUBMIT_OK_BUTTON_VALUE_XML = "TestSubmitOkButtonValue";
 		private const string PRIVITEC_TEST_FILE_TRANSFERS_LINK_XML = "TestFileTransfersLink";
 		private const string PRIVITEC_TEST_TO_PRIVITEC_LINK_XML = "TestToPrivitecLink";
 		private const string PRIVITEC_TEST_FROM_PRIVITEC_LINK_XML = "TestFromPrivitecLink";
@@ -217,7 +217,7 @@ namespace TeltaTro
 				Directory.CreateDirectory(webScript.DownloadDirectory);
 			}
 
-			if (SetOSSpecfics())
+			if (SetOSSpecifics())
 			{
 				SetDownloadDirectoryInRegistry(webScript.DownloadDirectory);			// add directory to auto download
 				SetDomainAsTrustedSiteInRegistry();										// remove confirmation messages
@@ -259,9 +259,9 @@ namespace TeltaTro
 							}
 						}
 						break;
-					case "0" :		// Produciton
+					case "0" :		// Production
 					default :
-						if (NavigateToProducitonWebsite())
+						if (NavigateToProductionWebsite())
 						{	
 							if (LoginToProductionWebsite())
 							{
@@ -802,7 +802,7 @@ namespace TeltaTro
 				webScript.TestSubmitButtonName = xtrReader.ReadString();
 			}
 			//------------ Testing Submit OK Button ————————————————————————
-			if (xtrReader.Name == PRIVITEC_TEST_SUBMIT_OK_BUTTON_VALE_XML) {
+			if (xtrReader.Name == PRIVITEC_TEST_SUBMIT_OK_BUTTON_VALUE_XML) {
 				xtrReader.Read();
 				webScript.TestSubmitOkButtonValue = xtrReader.ReadString();
 			}
@@ -1028,7 +1028,7 @@ namespace TeltaTro
 		}
 
 		//-----------------------Check the OS to setup EnumThreadWindows method---------------
-		public bool SetOSSpecfics()
+		public bool SetOSSpecifics()
 		{
 			try 
 			{
@@ -1179,7 +1179,7 @@ namespace TeltaTro
 		/*******************************************************
 				Navigate to the production URL
 		*******************************************************/
-		public bool NavigateToProducitonWebsite()
+		public bool NavigateToProductionWebsite()
 		{
 			try
 			{
