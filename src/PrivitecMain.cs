@@ -1946,7 +1946,7 @@ namespace TeltaTro
 			string sFileDownload = "";
 			string sFileLink = "";
 			string sFileName = "";
-			string sTempFileNameForExecutionProblem = "";
+			string sLocalFilePath = "";
 			string[] sDownloadFilePaths = new string[500];
 			string[] sDownloadFileNames = new string[500];
 
@@ -2014,14 +2014,14 @@ namespace TeltaTro
 						// Get the file name only
 						sFileName = sFileLink.Substring(sFileLink.LastIndexOf(@"/") + 1,
 						sFileLink.Length - sFileLink.LastIndexOf("/") - 1);
-						sTempFileNameForExecutionProblem = webScript.DownloadDirectory + sFileName;
+						sLocalFilePath = webScript.DownloadDirectory + sFileName;
 
 						WriteActivityFile("Attempting to download file '" + sFileName + "'");
 						WriteCaptureFile("Download from '" + sFileDownload + "'", 0);
-						WriteCaptureFile("Download to '" + sTempFileNameForExecutionProblem + "'", 0);
+						WriteCaptureFile("Download to '" + sLocalFilePath + "'", 0);
 
 						// Download the file
-						ieDriver.DownloadFile(sFileDownload, sTempFileNameForExecutionProblem);
+						ieDriver.DownloadFile(sFileDownload, sLocalFilePath);
 						Thread.Sleep(1000);
 
 						// Success is judged by a file name beginning with sFileName. A longer name
@@ -2537,31 +2537,31 @@ namespace TeltaTro
 		//		The SendMessage using WM_COMMAND fails for the file save dialog (this still needs to send)
 		public bool AutomateDialogButton(string sDialog, string sButton)
 		{
-			IntPtr hWndParent, hWndZFake, hWndCChild;
+			IntPtr hWndParent, hWndDialog, hWndButton;
 
 			try
 			{
 				hWndParent = IntPtr.Zero;
-				hWndZFake = IntPtr.Zero;
-				hWndCChild = IntPtr.Zero;
+				hWndDialog = IntPtr.Zero;
+				hWndButton = IntPtr.Zero;
 
 				// Look for parent
-				hWndZFake = NativeWin32.FindWindowEx(hWndParent, hWndZFake, null, sDialog);
+				hWndDialog = NativeWin32.FindWindowEx(hWndParent, hWndDialog, null, sDialog);
 
 				// Found parent
-				if (!hWndZFake.Equals(IntPtr.Zero))
+				if (!hWndDialog.Equals(IntPtr.Zero))
 				{
 					// Look for child
-					hWndCChild = NativeWin32.FindWindowEx(hWndZFake, hWndCChild, null, sButton);
+					hWndButton = NativeWin32.FindWindowEx(hWndDialog, hWndButton, null, sButton);
 
 					// Found child
-					if (!hWndCChild.Equals (IntPtr.Zero))
+					if (!hWndButton.Equals (IntPtr.Zero))
 					{
 						// Make LeftButton Down/ LeftButton Up allows some of the dialogs to respond (which breaks their
 						// "don't ask me about this again" crap
-						SwitchToAndActivateDialog(NativeWin32.GetParent(hWndCChild));
-						NativeWin32.SendMessage (hWndCChild, osControl.WM_LBUTTONDOWN, 0, 0);
-						NativeWin32.SendMessage (hWndCChild, osControl.WM_LBUTTONUP, 0, 0);
+						SwitchToAndActivateDialog(NativeWin32.GetParent(hWndButton));
+						NativeWin32.SendMessage (hWndButton, osControl.WM_LBUTTONDOWN, 0, 0);
+						NativeWin32.SendMessage (hWndButton, osControl.WM_LBUTTONUP, 0, 0);
 						WriteCaptureFile("AutomateDialogButton for dialog '" + sDialog + "' and button '" + sButton + "'", 0);
 						return true;
 					}
@@ -2584,40 +2584,40 @@ namespace TeltaTro
 
 		public bool AutomateDialogButtonControlId(string sDialog, string sButton, int iControlId)
 		{
-			IntPtr hWndParent, hWndZFake, hWndCChild;
+			IntPtr hWndParent, hWndDialog, hWndButton;
 
 			try
 			{
 				hWndParent = IntPtr.Zero;
-				hWndZFake = IntPtr.Zero;
-				hWndCChild = IntPtr.Zero;
+				hWndDialog = IntPtr.Zero;
+				hWndButton = IntPtr.Zero;
 
 				// Look for parent
-				hWndZFake = NativeWin32.FindWindowEx(hWndParent, hWndZFake, null, sDialog);
+				hWndDialog = NativeWin32.FindWindowEx(hWndParent, hWndDialog, null, sDialog);
 
 				// Found parent
-				if (!hWndZFake.Equals (IntPtr.Zero))
+				if (!hWndDialog.Equals (IntPtr.Zero))
 				{
 					// Look for child
-					hWndCChild = NativeWin32.FindWindowEx(hWndZFake, hWndCChild, null, sButton);
+					hWndButton = NativeWin32.FindWindowEx(hWndDialog, hWndButton, null, sButton);
 
 					// Found child
-					if (!hWndCChild.Equals (IntPtr.Zero))
+					if (!hWndButton.Equals (IntPtr.Zero))
 					{
 						// Make LeftButton Down/ LeftButton Up allows some of the dialogs to respond (which breaks their
 						// "don't ask me about this again" crap
-						SwitchToAndActivateDialog(NativeWin32.GetParent(hWndCChild));
-						NativeWin32.SendMessage (hWndCChild, osControl.WM_LBUTTONDOWN, 0, 0);
-						NativeWin32.SendMessage (hWndCChild, osControl.WM_LBUTTONUP, 0, 0);
+						SwitchToAndActivateDialog(NativeWin32.GetParent(hWndButton));
+						NativeWin32.SendMessage (hWndButton, osControl.WM_LBUTTONDOWN, 0, 0);
+						NativeWin32.SendMessage (hWndButton, osControl.WM_LBUTTONUP, 0, 0);
 
 						// If the dialog is still a window after the mouse click, WM_COMMAND with
 						// the given control id is sent as a fallback.
 						Thread.Sleep(500);
-						if (NativeWin32.IsWindow(hWndZFake))
+						if (NativeWin32.IsWindow(hWndDialog))
 						{
-							NativeWin32.SetActiveWindow(hWndZFake);
-							NativeWin32.SendMessage(hWndZFake, osControl.WM_COMMAND,
-								MakeWParam( iControlId, osControl.BN_CLICKED), hWndCChild);
+							NativeWin32.SetActiveWindow(hWndDialog);
+							NativeWin32.SendMessage(hWndDialog, osControl.WM_COMMAND,
+								MakeWParam( iControlId, osControl.BN_CLICKED), hWndButton);
 						}
 						WriteCaptureFile("AutomateDialogButtonControlId for dialog '" + sDialog + "' and button '" + sButton + "'", 0);
 						return true;
