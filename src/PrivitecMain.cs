@@ -1406,9 +1406,8 @@ namespace TeltaTro
 				{
 					if (sName != null && sName.Length > 0)
 					{	
-						string sDebugName = sName;
 						// Names holding ".TXT.ERR" in any case are never downloaded.
-						if (sDebugName.ToUpper().IndexOf(".TXT.ERR") == -1)
+						if (sName.ToUpper().IndexOf(".TXT.ERR") == -1)
 						{							
 							// Toggle flags before loop
 							bFileDownloadDialog = false;
@@ -2645,12 +2644,12 @@ namespace TeltaTro
 		{
 			// The high word is shifted into the upper 16 bits and the low word masked to 16 bits.
 			// For example, low 1 and high 0 give 0x00000001.
-			return (int)((HiWord << 16) | (LoWord & 0xffff));
+			return (HiWord << 16) | (LoWord & 0xffff);
 		}
 
 		private static int MakeWParam(int LoWord, int HiWord)
 		{
-			return (int)((HiWord << 16) | (LoWord & 0xffff));
+			return (HiWord << 16) | (LoWord & 0xffff);
 		}
 
 		//----------------This seems to switch whatever windows belong to the dialog, without it
