@@ -31,11 +31,7 @@ namespace TeltaTro
         public int WM_GETTEXT = 13;
 
         public int LVM_FIRST = 0x1000;      // List messages
-        /// <summary>
-        /// The name reads GETTITEM; its value, LVM_FIRST + 5, is the standard list-view get-item
-        /// message.
-        /// </summary>
-        public int LVM_GETTITEM = (0x1000 + 5);
+        public int LVM_GETITEM = (0x1000 + 5);
         public int LVM_SETITEM = (0x1000 + 6);
         public int LVM_INSERTITEM = (0x1000 + 7);
 
