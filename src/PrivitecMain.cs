@@ -2240,10 +2240,9 @@ namespace TeltaTro
 			{
 				foreach(ProcessThread pThread in pProcess.Threads) 
 				{
-					int nThreadId = pThread.Id;
 					// windows enumerator works
 					NativeWin32.EnumThreadProc callback = new NativeWin32.EnumThreadProc(EnumThreadWindowsProc);
-					NativeWin32.EnumThreadWindows(nThreadId, callback, IntPtr.Zero);
+					NativeWin32.EnumThreadWindows(pThread.Id, callback, IntPtr.Zero);
 				}
 			}
 			catch
